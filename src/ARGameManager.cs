@@ -15,7 +15,7 @@ public partial class ARGameManager : MonoBehaviour
     //Game mode enum
     public enum GameMode { SPEED_RUN, PICK_QUICK, DEFUSE, TICKING_CLOCK, RESTORE_TIME, TURNING_DIAL }
     //Multiplayer game mode enum
-    public enum MultiPlayerGameMode { TWO_PLAYER, THREE_PLAYER, FOUR_PLAYER }
+    public enum MultiPlayerGameMode { TWO_PLAYER, THREE_PLAYER, FOUR_PLAYER, CLIENT }
 
 #endregion
 
@@ -554,7 +554,7 @@ public partial class ARGameManager : MonoBehaviour
                         {
                             EnableTap(true);
                             Transform tag2 = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
-                            CustomNetworkManager.instance.pipeline.CallCmdHighlightTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
+                            CustomNetworkManager.instance.pipeline.CmdHighlightTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
                             showedTapButton = true;
                         }
                     }
@@ -625,7 +625,7 @@ public partial class ARGameManager : MonoBehaviour
                     ActivateArrow(true);
                 }
                 Transform tagTemp2 = gameArena.transform.GetChild(0).Find("Activators").Find(TagName);
-                CustomNetworkManager.instance.pipeline.CallCmdDisableTag(tagTemp2.localPosition, CustomNetworkManager.instance.pipeline.index);
+                CustomNetworkManager.instance.pipeline.CmdDisableTag(tagTemp2.localPosition, CustomNetworkManager.instance.pipeline.index);
             }
             else
             {
@@ -644,7 +644,7 @@ public partial class ARGameManager : MonoBehaviour
                 if (CustomNetworkManager.instance.pipeline != null)
                 {
                     Transform tagTemp1 = gameArena.transform.GetChild(0).Find("Activators").Find(TagName);
-                    CustomNetworkManager.instance.pipeline.CallCmdDisableTag(tagTemp1.localPosition, CustomNetworkManager.instance.pipeline.index);
+                    CustomNetworkManager.instance.pipeline.CmdDisableTag(tagTemp1.localPosition, CustomNetworkManager.instance.pipeline.index);
                 }
                 else
                 {
@@ -823,7 +823,7 @@ public partial class ARGameManager : MonoBehaviour
                         CustomNetworkManager.instance.pipeline.IncrementScore(twoPlayerScore[CustomNetworkManager.instance.pipeline.index] + 1, -1);
                     }
                     twoPlayerScore[CustomNetworkManager.instance.pipeline.index]++;
-                    CustomNetworkManager.instance.pipeline.CallCmdHighlightTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
+                    CustomNetworkManager.instance.pipeline.CmdHighlightTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
                 }
                 else
                 {
@@ -858,7 +858,7 @@ public partial class ARGameManager : MonoBehaviour
                     Transform tag2 = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
                     if (isMultiPlayerMode)
                     {
-                        CustomNetworkManager.instance.pipeline.CallCmdEnableTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
+                        CustomNetworkManager.instance.pipeline.CmdEnableTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
                     }
                     else
                     {
@@ -1236,7 +1236,7 @@ public partial class ARGameManager : MonoBehaviour
             // gives 37.
             int numberCount = (connectionCount * 10) - (connectionCount - 1);
             int[] values = MultiPlayerGenerateNext(numberCount);
-            CustomNetworkManager.instance.pipeline.CallCmdSendList(values);
+            CustomNetworkManager.instance.pipeline.CmdSendList(values);
         }
     }
 
@@ -2100,7 +2100,7 @@ public partial class ARGameManager : MonoBehaviour
     /// Returns a new array and leaves numbers unchanged. Example: {12,1,2} rotated left 1 gives
     /// {1,2,12}.
     /// </summary>
-    public int[] Rotate(int[] numbers, int cycles, bool goRight)
+    public int[] Rotate(int[] numbers, int cycles, bool goRight = false)
     {
         LinkedList<int> list = new LinkedList<int>(numbers);
 
@@ -2454,7 +2454,7 @@ public partial class ARGameManager : MonoBehaviour
                 gameOverPanel.SetActive(false);
                 if (isMultiPlayerMode)
                 {
-                    CustomNetworkManager.instance.pipeline.CallCmdRetryGame();
+                    CustomNetworkManager.instance.pipeline.CmdRetryGame();
                 }
                 else
                 {

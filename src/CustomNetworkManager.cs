@@ -134,11 +134,11 @@ public class CustomNetworkManager : NetworkManager
 
                 if (!gameStarted)
                 {
-                    pipeline.CallCmdRefreshList(index, (int)ARGameManager.instance.ARGameMode);
+                    pipeline.CmdRefreshList(index, (int)ARGameManager.instance.ARGameMode);
                 }
                 else
                 {
-                    pipeline.CallCmdSetClientDisconnectedAck(index);
+                    pipeline.CmdSetClientDisconnectedAck(index);
                 }
             }
         }
@@ -297,7 +297,7 @@ public class CustomNetworkManager : NetworkManager
                     broadcastInitialized = false;
                 }
 
-                pipeline.CallCmdSetMultiPlayerMode(connectionLimit);
+                pipeline.CmdSetMultiPlayerMode(connectionLimit);
 
                 ARGameManager.instance.AnimateFadeOut();
             });

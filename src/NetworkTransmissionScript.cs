@@ -223,7 +223,7 @@ public class NetworkTransmissionScript : NetworkTransmitter
             return;
         }
 
-        if (ARGameManager.instance.multiPlayerGameMode == ARGameManager.MultiPlayerGameMode.TwoPlayer)
+        if (ARGameManager.instance.multiPlayerGameMode == ARGameManager.MultiPlayerGameMode.TWO_PLAYER)
         {            
             ARGameManager.instance.SetLoadingText(string.Empty, "Waiting for opponent to sync", -1);
         }

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Builds the example's scene in a fresh data folder and drives it with the example's commands,
+/// reading what the game printed.</summary>
+public abstract class GameTest : IDisposable
+{
+    readonly StringWriter output = new StringWriter();
+    readonly TextWriter console = Console.Out;
+    protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    protected GameTest()
+    {
+        Application.persistentDataPath = dataFolder;
+        Console.SetOut(output);
+        Start();
+    }
+
+    /// <summary>Starts the game as the example does: a fresh scene, then the splash screen's time.</summary>
+    protected void Start()
+    {
+        Engine.Reset();
+        foreach (var field in typeof(ARGameManager).Assembly.GetTypes().Select(t => t.GetField("instance", BindingFlags.Static | BindingFlags.Public)).Where(f => f != null))
+            field.SetValue(null, null);
+        Player.Reset();
+        Scene.Build();
+        Engine.Run(3f);
+    }
+
+    /// <summary>Runs the commands and returns what was printed meanwhile.</summary>
+    protected string Run(params string[] commands)
+    {
+        output.GetStringBuilder().Clear();
+        foreach (string command in commands) Player.Run(command);
+        return output.ToString();
+    }
+
+    protected string Screen() => Run("show");
+
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        Assert.Empty(Engine.exceptions);
+        if (Directory.Exists(dataFolder)) Directory.Delete(dataFolder, true);
+    }
+}
