@@ -189,20 +189,22 @@ public static class Player
         foreach (Transform panel in Scene.canvas.transform)
         {
             if (!panel.gameObject.activeInHierarchy) continue;
-            var texts = Texts(panel).ToList();
+            var texts = Texts(panel, true).ToList();
             if (texts.Count == 0) continue;
             Console.WriteLine("[" + panel.name + "] " + string.Join(" | ", texts));
         }
         var arena = ARGameManager.instance != null ? ARGameManager.instance.gameArena : null;
         if (arena != null)
         {
-            var clock = Texts(arena.transform).ToList();
+            var clock = Texts(arena.transform, false).ToList();
             Console.WriteLine("[Clock] placed" + (clock.Count > 0 ? ": " + string.Join(" | ", clock) : string.Empty));
         }
         foreach (var label in GUI.labels.Values) Console.WriteLine("[FPS] " + label);
     }
 
-    static IEnumerable<string> Texts(Transform root)
+    static bool OnScreen(Vector3 p) => p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;
+
+    static IEnumerable<string> Texts(Transform root, bool screen)
     {
         foreach (var g in Walk(root))
         {
@@ -211,7 +213,7 @@ public static class Player
             float alpha = 1;
             if (g.GetComponent<Text>() is Text t) { text = t.text; alpha = t.color.a; }
             else if (g.GetComponent<TMP_Text>() is TMP_Text m) { text = m.text; alpha = m.color.a; }
-            if (!string.IsNullOrWhiteSpace(text) && alpha > 0.05f && g.transform.lossyScale.x > 0.01f) yield return Clean(text);
+            if (!string.IsNullOrWhiteSpace(text) && alpha > 0.05f && g.transform.lossyScale.x > 0.01f && (!screen || OnScreen(g.transform.position))) yield return Clean(text);
         }
     }
 

@@ -232,6 +232,7 @@ public static class Scene
         var area = UI("SwipeArea", parent, Screen.width, Screen.height);
         var d = Add<SwipeDetector>(area);
         d.UpperLimit = upperLimit;
+        d.startAnimation = true;
         d.prevButton = Add<Button>(UI("PreviousRelay", area.transform));
         d.prevButton.onClick.AddPersistentListener(() => previous());
         d.nextButton = Add<Button>(UI("NextRelay", area.transform));
@@ -265,8 +266,9 @@ public static class Scene
     {
         var home = Inactive(UI("HomePanel", c, Screen.width, Screen.height));
         var h = Add<HomeScreenHandler>(home);
-        var detector = Swipe(home.transform, 1, () => HomeScreenHandler.instance.SetSelection(false), () => HomeScreenHandler.instance.SetSelection(true));
+        var detector = Swipe(home.transform, 1, () => HomeScreenHandler.instance.SetSelection(true), () => HomeScreenHandler.instance.SetSelection(false));
         detector.checkForActivePanels = true;
+        detector.startAnimation = false;
         h.SwipeDetector = detector;
 
         var title = UI("RushARound", home.transform, 800, 300, 0, 0).transform;
@@ -328,7 +330,7 @@ public static class Scene
         var panel = Inactive(UI("ModeSelectionPanel", c, Screen.width, Screen.height));
         var m = Add<ModeSelectionHandler>(panel);
         Tmp("Title", panel.transform, "SINGLE PLAYER");
-        var detector = Swipe(panel.transform, 5, () => ModeSelectionHandler.instance.SetSelection(false), () => ModeSelectionHandler.instance.SetSelection(true));
+        var detector = Swipe(panel.transform, 5, () => ModeSelectionHandler.instance.SetSelection(true), () => ModeSelectionHandler.instance.SetSelection(false));
         m.swipeDetector = detector;
 
         var modes = UI("Modes", panel.transform, Screen.width, 400).transform;
@@ -348,7 +350,7 @@ public static class Scene
         Transform Descriptions(string name, Func<int, string> text)
         {
             var box = UI(name, panel.transform, 900, 200, 0, -150).transform;
-            for (int i = 0; i < 6; i++) Tmp("Rule", UI("Description" + i, box).transform, text(i));
+            for (int i = 0; i < 6; i++) Tmp("Rule", UI("Description" + i, box).transform, text(i)).color = new Color(1, 1, 1, i == 0 ? 1 : 0);
             return box;
         }
         m.singlePlayerDescriptions = Descriptions("SinglePlayerDescriptions", i => ModeRules[i]);
@@ -356,7 +358,9 @@ public static class Scene
         var best = UI("BestBox", panel.transform, 300, 100, 0, -600);
         Tmp("BestLabel", best.transform, "BEST");
         m.bestText = Tmp("BestText", UI("BestInner", best.transform).transform, "0");
-        m.lockDesc = Inactive(Tmp("LockDescription", panel.transform, string.Empty).gameObject);
+        var lockText = Tmp("LockDescription", panel.transform, string.Empty);
+        lockText.color = new Color(1, 1, 1, 0);
+        m.lockDesc = Inactive(lockText.gameObject);
         m.TextColor = Color.white;
         m.unlockTexts = new string[0];
         Btn("ModeBackButton", panel.transform, () => Game.ModePanelBackButton(), "BACK");
