@@ -194,12 +194,24 @@ public static class Player
             Console.WriteLine("[" + panel.name + "] " + string.Join(" | ", texts));
         }
         var arena = ARGameManager.instance != null ? ARGameManager.instance.gameArena : null;
-        if (arena != null)
-        {
-            var clock = Texts(arena.transform, false).ToList();
-            Console.WriteLine("[Clock] placed" + (clock.Count > 0 ? ": " + string.Join(" | ", clock) : string.Empty));
-        }
+        if (arena != null) Console.WriteLine("[Clock] " + string.Join(" | ", Clock(arena.transform)));
         foreach (var label in GUI.labels.Values) Console.WriteLine("[FPS] " + label);
+    }
+
+    /// <summary>What the clock shows: the number at its centre, a ticking tile, the pick-up.</summary>
+    static IEnumerable<string> Clock(Transform arena)
+    {
+        yield return "placed";
+        var digit = arena.Find("Next").Find("GoToDigit");
+        if (digit.gameObject.activeInHierarchy && digit.localScale.x > 0.01f) yield return Clean(digit.GetComponent<TMP_Text>().text);
+        Transform clock = arena.GetChild(0);
+        foreach (Transform tile in clock.Find("Activators"))
+        {
+            var defuse = tile.Find("Defuse");
+            if (defuse.gameObject.activeInHierarchy) yield return ("ticking at " + tile.name + " " + defuse.GetChild(1).GetChild(0).GetComponent<TMP_Text>().text).Trim();
+        }
+        var pickUp = clock.Find("PickUpAndDrop").GetChild(0);
+        if (pickUp.gameObject.activeInHierarchy) yield return "pick-up: " + Clean(pickUp.GetChild(0).GetComponent<TMP_Text>().text);
     }
 
     static bool OnScreen(Vector3 p) => p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;

@@ -818,7 +818,7 @@ public static class Scene
         var digit = Add<TextMeshPro>(go);
         Node("Plate", go.transform);
         Inactive(go);
-        var shadow = Add<CopyTextAnimation>(Node("GoToDigitShadow", next.transform));
+        var shadow = Add<CopyTextAnimation>(Node("Shadow", go.transform));
         Add<TextMeshPro>(shadow.gameObject);
         shadow.text = digit;
         var dial = Inactive(Node("DialAnimation", next.transform));

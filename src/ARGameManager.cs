@@ -2472,9 +2472,7 @@ public partial class ARGameManager : MonoBehaviour
     //Generate next digit to scan
     public void GenerateNext()
     {
-        // nextDigit must already hold a number here. It is read as the previous value before it is
-        // replaced.
-        prevDigitIndex = int.Parse(nextDigit);
+        // prevDigitIndex keeps the slot of the tile just hit, as Tapped set it, for TurnDial.
         if (isMultiPlayerMode)
         {
             if(currentTimeIndex < nextList.Length)

@@ -33,7 +33,7 @@ public static FitnessHandler instance = null;
 
 
         public String prevTag = "6";
-        private Vector2 pos1;
+        private Vector3 pos1;
 
         private float returnValue;
 
@@ -181,7 +181,7 @@ public static FitnessHandler instance = null;
         transform.GetComponent<CloudSyncHandler>().ResolveConflict();
     }
 
-        public void UpdateCurrentDistance(String currentTag, Vector2 pos2)
+        public void UpdateCurrentDistance(String currentTag, Vector3 pos2)
         {
             if (ARGameManager.instance.isPlaying)
             {

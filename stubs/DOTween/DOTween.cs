@@ -176,10 +176,15 @@ namespace DG.Tweening
                     continue;
                 }
                 Tween t = item.tween;
-                if (t.killed) continue;
                 if (!t.started) t.Startup();
                 float local = pos - item.at;
                 t.Goto(local);
+                if (t.killed)
+                {
+                    // safe mode: a nested tween whose target was destroyed kills its whole sequence
+                    killed = true;
+                    return;
+                }
                 if (local >= t.FullDuration)
                 {
                     item.done = true;

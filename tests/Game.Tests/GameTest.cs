@@ -50,3 +50,37 @@ public abstract class GameTest : IDisposable
         if (Directory.Exists(dataFolder)) Directory.Delete(dataFolder, true);
     }
 }
+
+/// <summary>A single-player game set up as a player does it: the mode, the floor, the clock, tile 6 and START.</summary>
+public abstract class PlayTest : GameTest
+{
+    protected static ARGameManager Game => ARGameManager.instance;
+
+    protected void PlaceClock(int mode)
+    {
+        Run("tap ContinueButton", "wait 3", "tap StartButton", "wait 1");
+        for (int i = 0; i < mode; i++) Run("swipe left");
+        Run("tap PlayButton", "wait 1", "tap OkButton", "wait 2", "tap OkButton", "tap PlaceButton", "wait 3", "tap OkButton");
+    }
+
+    protected void StartGame(int mode)
+    {
+        PlaceClock(mode);
+        Run("walk 6", "tap TapButton", "wait 4");
+    }
+
+    /// <summary>Runs to the number shown (picking it up first in PICK KWIK).</summary>
+    protected string Hit()
+    {
+        string digit = Game.nextDigit;
+        if (Game.ARGameMode == ARGameManager.GameMode.PICK_QUICK) Run("walk center");
+        return Run("walk " + digit);
+    }
+
+    protected static void Unlock(int best = 25)
+    {
+        foreach (string key in new[] { "speedRunHighScore", "pickQuickHighScore", "defuseRunHighScore", "tickTockHighScore", "turningDialHighScore" })
+            PlayerPrefs.SetInt(key, best);
+        PlayerPrefs.SetFloat("restoreTimeMinDuration", 30);
+    }
+}
