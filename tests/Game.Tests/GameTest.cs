@@ -43,6 +43,9 @@ public abstract class GameTest : IDisposable
 
     protected string Screen() => Run("show");
 
+    /// <summary>What was printed since the last Run.</summary>
+    protected string Printed => output.ToString();
+
     public void Dispose()
     {
         Console.SetOut(console);
