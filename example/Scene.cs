@@ -800,7 +800,6 @@ public static class Scene
             for (int i = 0; i < 3; i++) Sprite("Chevron" + i, arrow.transform);
             var a = Add<ArrowAnimation>(arrow);
             a.animate = true;
-            a.stopAnim = true;
         }
 
         var ripples = Node("Ripples", clock.transform);

@@ -202,7 +202,11 @@ namespace DG.Tweening
         static DOTween()
         {
             Engine.tick += Update;
-            Engine.resetHooks += () => active.Clear();
+            Engine.resetHooks += () =>
+            {
+                active.Clear();
+                Engine.tick += Update;
+            };
         }
 
         public static void Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null) { }

@@ -117,6 +117,22 @@ namespace VoxelBusters.NativePlugins
 
         static Billing() => UnityEngine.Engine.resetHooks += () => purchased.Clear();
 
+        /// <summary>The store answers a purchase or a restore after this many seconds of game time.</summary>
+        public const float StoreTime = 1f;
+
+        static void Later(Action answer)
+        {
+            float at = Time.time + StoreTime;
+            Action<float> poll = null;
+            poll = dt =>
+            {
+                if (Time.time < at) return;
+                UnityEngine.Engine.tick -= poll;
+                answer();
+            };
+            UnityEngine.Engine.tick += poll;
+        }
+
         /// <summary>Only for a test's own call: records a purchase in memory, never in a file or setting.</summary>
         public static void RecordPurchaseForTest(string productIdentifier) => purchased.Add(productIdentifier);
 
@@ -135,14 +151,14 @@ namespace VoxelBusters.NativePlugins
             var transaction = paid
                 ? new BillingTransaction(_product.ProductIdentifier, eBillingTransactionState.PURCHASED, eBillingTransactionVerificationState.SUCCESS, null)
                 : new BillingTransaction(_product.ProductIdentifier, eBillingTransactionState.FAILED, eBillingTransactionVerificationState.FAILED, "Payment not completed");
-            DidFinishProductPurchaseEvent?.Invoke(transaction);
+            Later(() => DidFinishProductPurchaseEvent?.Invoke(transaction));
         }
 
         public void RestorePurchases()
         {
             var found = purchased.Select(id => new BillingTransaction(id, eBillingTransactionState.RESTORED, eBillingTransactionVerificationState.SUCCESS, null)).ToArray();
             Debug.Log("[store] restore: " + found.Length + " purchase(s) found");
-            DidFinishRestoringPurchasesEvent?.Invoke(found, null);
+            Later(() => DidFinishRestoringPurchasesEvent?.Invoke(found, null));
         }
     }
 
