@@ -44,7 +44,7 @@ public class IntegrationHandler : MonoBehaviour {
                 // 4 restore_time, 5 turning_dial.
                 SendLeaderBoardStat(0, FitnessHandler.instance.GetSpeedRunHighScore());
                 SendLeaderBoardStat(1, FitnessHandler.instance.GetPickQuickHighScore());
-                SendLeaderBoardStat(2, FitnessHandler.instance.GetTickingClockHighScore());
+                SendLeaderBoardStat(3, FitnessHandler.instance.GetTickingClockHighScore());
                 float time = FitnessHandler.instance.GetRestoreTimeDuration();
                 // A duration of -1 means no restore-time result yet, so nothing is sent for that
                 // board.
@@ -52,10 +52,10 @@ public class IntegrationHandler : MonoBehaviour {
                 {
                     TimeSpan timeSpan = TimeSpan.FromSeconds(time);
                     // Seconds become hundredths of a second, e.g. 12.34 s gives 1234.
-                    SendLeaderBoardStat(3, (long)timeSpan.TotalMilliseconds / 10);
+                    SendLeaderBoardStat(4, (long)timeSpan.TotalMilliseconds / 10);
                 }
-                SendLeaderBoardStat(4, FitnessHandler.instance.GetTurningDialHighScore());
-                SendLeaderBoardStat(5, FitnessHandler.instance.GetDefuseRunHighScore());
+                SendLeaderBoardStat(5, FitnessHandler.instance.GetTurningDialHighScore());
+                SendLeaderBoardStat(2, FitnessHandler.instance.GetDefuseRunHighScore());
                 this.loginDenied = false;
 			}
 			else

@@ -63,8 +63,11 @@ public abstract class PlayTest : GameTest
     {
         Run("tap ContinueButton", "wait 3", "tap StartButton", "wait 1");
         for (int i = 0; i < mode; i++) Run("swipe left");
-        Run("tap PlayButton", "wait 1", "tap OkButton", "wait 2", "tap OkButton", "tap PlaceButton", "wait 3", "tap OkButton");
+        PlaceOnFloor();
     }
+
+    /// <summary>From mode selection: PLAY, find the floor, place the clock and confirm the instruction.</summary>
+    protected void PlaceOnFloor() => Run("tap PlayButton", "wait 1", "tap OkButton", "wait 2", "tap OkButton", "tap PlaceButton", "wait 3", "tap OkButton");
 
     protected void StartGame(int mode)
     {
@@ -85,5 +88,6 @@ public abstract class PlayTest : GameTest
         foreach (string key in new[] { "speedRunHighScore", "pickQuickHighScore", "defuseRunHighScore", "tickTockHighScore", "turningDialHighScore" })
             PlayerPrefs.SetInt(key, best);
         PlayerPrefs.SetFloat("restoreTimeMinDuration", 30);
+        PlayerPrefs.SetString("ShowInstructionPanel", "False");
     }
 }

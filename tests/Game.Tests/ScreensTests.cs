@@ -94,9 +94,8 @@ public class ScreensTests : PlayTest
         Assert.Contains("[sound] Swipe: swipe", Run("tap ContinueButton", "wait 3", "swipe left"));
         Unlock();
         Start();
-        string start = Run("tap ContinueButton", "wait 3", "tap StartButton", "wait 1", "tap PlayButton");
-        Assert.Contains("[sound] ButtonTap: tap", start);
-        PlaceClockAgain();
+        Assert.Contains("[sound] ButtonTap: tap", Run("tap ContinueButton", "wait 3", "tap StartButton", "wait 1"));
+        PlaceOnFloor();
         string play = Run("walk 6", "tap TapButton", "wait 4");
         Assert.Contains("[sound] GameMusic: game theme", play);
         Assert.Contains("[sound] Ambience: crowd", play);
@@ -108,6 +107,4 @@ public class ScreensTests : PlayTest
         Assert.Contains("[sound] Cheer: cheer", Hit());
         Assert.Contains("[sound] MenuMusic: menu theme", Run("wait 61", "tap GameOverHomeButton", "wait 1"));
     }
-
-    void PlaceClockAgain() => Run("wait 1", "tap OkButton", "wait 2", "tap OkButton", "tap PlaceButton", "wait 3", "tap OkButton");
 }
