@@ -13,8 +13,8 @@ using UnityEngine.UI;
 
 public static class Player
 {
-    /// <summary>Game time that passes after each action, as a player's pace.</summary>
-    public const float ActionTime = 0.5f;
+    /// <summary>Game time that passes after each action, as a player's pace; a run to a tile takes longer.</summary>
+    public const float ActionTime = 0.5f, RunTime = 1f;
 
     static readonly List<(NetworkConnection conn, NetworkTransmissionScript script, int score)> peers =
         new List<(NetworkConnection, NetworkTransmissionScript, int)>();
@@ -117,7 +117,7 @@ public static class Player
             return;
         }
         Camera.main.transform.position = target.position + new Vector3(0, 0.5f, 0);
-        Engine.Run(ActionTime);
+        Engine.Run(RunTime);
     }
 
     public static void Back()
@@ -132,11 +132,7 @@ public static class Player
         if (w[1] == "join")
         {
             var conn = CustomNetworkManager.instance.ConnectPeer("peer-" + w[2]);
-            if (conn == null)
-            {
-                Console.WriteLine("no game is hosted");
-                return;
-            }
+            if (conn == null) return;
             Engine.Step();
             var script = conn_Player(conn);
             peers.Add((conn, script, 0));

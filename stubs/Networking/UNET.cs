@@ -4,10 +4,14 @@
 // and a player object on the server, and what that phone would send arrives as commands on that object.
 // A method marked [Command], [ClientRpc] or [TargetRpc] runs on the object it is called on. Discovery
 // hands received broadcast strings to OnReceivedBroadcast; StartClient reports the connection.
+// As UNET's weaver does, a [ClientRpc] or [TargetRpc] call becomes a message that reaches the object
+// on the next frame (the host's own client receives it then); Harmony patches those methods for it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using HarmonyLib;
 using UnityEngine.Events;
 
 namespace UnityEngine.Networking
@@ -15,6 +19,62 @@ namespace UnityEngine.Networking
     [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { }
+
+    /// <summary>The weaver's part: RPC calls are queued and delivered at the start of the next frame.</summary>
+    internal static class Weaver
+    {
+        static bool woven;
+        static MethodBase releasing;
+        static readonly List<(MethodBase method, object target, object[] args)> queue = new List<(MethodBase, object, object[])>();
+
+        internal static void Weave()
+        {
+            if (woven) return;
+            woven = true;
+            var harmony = new Harmony("stubs.unet.weaver");
+            var prefix = new HarmonyMethod(typeof(Weaver).GetMethod(nameof(Prefix), BindingFlags.Static | BindingFlags.NonPublic));
+            var rpcs = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => a.GetTypes())
+                .Where(t => typeof(NetworkBehaviour).IsAssignableFrom(t))
+                .SelectMany(t => t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(m => m.IsDefined(typeof(ClientRpcAttribute)) || m.IsDefined(typeof(TargetRpcAttribute)));
+            foreach (var rpc in rpcs) harmony.Patch(rpc, prefix);
+            Engine.frameStart += Deliver;
+            Engine.resetHooks += queue.Clear;
+        }
+
+        static bool Prefix(MethodBase __originalMethod, object __instance, object[] __args)
+        {
+            if (releasing == __originalMethod)
+            {
+                releasing = null;
+                return true;
+            }
+            queue.Add((__originalMethod, __instance, (object[])__args.Clone()));
+            return false;
+        }
+
+        static void Deliver()
+        {
+            var batch = queue.ToList();
+            queue.Clear();
+            foreach (var call in batch)
+            {
+                if (call.target is Object o && o == null) continue;
+                releasing = call.method;
+                Engine.Safe(() =>
+                {
+                    try
+                    {
+                        call.method.Invoke(call.target, call.args);
+                    }
+                    catch (TargetInvocationException e)
+                    {
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    }
+                });
+            }
+        }
+    }
 
     public class NetworkConnection
     {
@@ -48,6 +108,9 @@ namespace UnityEngine.Networking
 
         public string networkAddress = "localhost";
         public bool isNetworkActive;
+
+        /// <summary>Phones in one game, this one included (inspector value).</summary>
+        public int maxConnections = 4;
 
         /// <summary>The player object spawned for each connection (inspector value).</summary>
         public GameObject playerPrefab;
@@ -111,7 +174,16 @@ namespace UnityEngine.Networking
         /// <summary>Host's part: a stand-in peer phone joins this host; returns its connection.</summary>
         public NetworkConnection ConnectPeer(string address)
         {
-            if (!NetworkServer.active) return null;
+            if (!NetworkServer.active)
+            {
+                Debug.Log("[lan] " + address + " finds no game hosted");
+                return null;
+            }
+            if (NetworkServer.list.Count >= maxConnections)
+            {
+                Debug.Log("[lan] " + address + " refused: the game is full");
+                return null;
+            }
             int id = 1;
             while (NetworkServer.list.Any(c => c.connectionId == id)) id++;
             var conn = new NetworkConnection { connectionId = id, address = address };
@@ -131,6 +203,7 @@ namespace UnityEngine.Networking
 
         void Spawn(NetworkConnection conn, bool local)
         {
+            Weaver.Weave();
             GameObject player = Instantiate(playerPrefab, (Transform)null);
             foreach (var b in player.components.OfType<NetworkBehaviour>())
             {

@@ -38,7 +38,7 @@ public class PlayTests : PlayTest
         Run("tap OkButton");
         Hit();
         Assert.Contains("GAME STARTS IN 3", Screen());
-        Assert.Contains("59:", Run("wait 3.5", "show"));
+        Assert.Matches(@"\] 5[89]:\d\d \| TIK TOK MINUTE", Run("wait 3.5", "show"));
         Assert.Contains("SCORE | 2 | BEST 2", Run("wait 61", "show"));
     }
 
@@ -107,7 +107,7 @@ public class PlayTests : PlayTest
         var over = Regex.Match(Run("wait 1", "show"), @"DURATION \| (\d+)s \| BEST (\d+)s");
         Assert.True(over.Success);
         Assert.Equal(over.Groups[1].Value, over.Groups[2].Value);
-        Assert.InRange(FitnessHandler.instance.GetRestoreTimeDuration(), 5, 10);
+        Assert.InRange(FitnessHandler.instance.GetRestoreTimeDuration(), 10, 12);
     }
 
     [Fact]
