@@ -31,6 +31,7 @@ public static class Player
         {
             case "tap" when w.Length > 1: Tap(w[1]); break;
             case "swipe" when w.Length > 1: Swipe(w[1] == "left"); break;
+            case "type" when w.Length > 1: Type(string.Join(" ", w.Skip(1))); break;
             case "drag" when w.Length > 2: Drag(F(w[1]), F(w[2])); break;
             case "walk" when w.Length > 1: Walk(w[1]); break;
             case "back": Back(); break;
@@ -48,11 +49,36 @@ public static class Player
 
     static Vector2 ScreenPoint(GameObject go) => go.transform.position;
 
-    /// <summary>A finger taps the active object of that name: pointer enter and down, then up and exit,
-    /// and its Button is clicked once (unless a ButtonPointer clicks it itself).</summary>
-    public static void Tap(string name)
+    /// <summary>The active object of that name, or else the button that shows that text.</summary>
+    static GameObject Tappable(string name)
     {
         GameObject go = Engine.FindActive(name);
+        if (go != null) return go;
+        foreach (var g in Walk(Scene.canvas.transform))
+        {
+            if (!g.activeInHierarchy) continue;
+            string text = g.GetComponent<Text>()?.text ?? g.GetComponent<TMP_Text>()?.text;
+            if (text == null || Clean(text) != name) continue;
+            for (Transform t = g.transform; t != null; t = t.parent)
+                if (t.GetComponent<Button>() != null) return t.gameObject;
+        }
+        return null;
+    }
+
+    /// <summary>The phone's keyboard: the text goes into the active input field.</summary>
+    public static void Type(string text)
+    {
+        var field = Walk(Scene.canvas.transform).Where(g => g.activeInHierarchy).Select(g => g.GetComponent<InputField>()).FirstOrDefault(f => f != null);
+        if (field == null) Console.WriteLine("no input field on screen");
+        else field.text = text;
+        Engine.Run(ActionTime);
+    }
+
+    /// <summary>A finger taps the active object of that name (or the button showing that text): pointer enter
+    /// and down, then up and exit, and its Button is clicked once (unless a ButtonPointer clicks it itself).</summary>
+    public static void Tap(string name)
+    {
+        GameObject go = Tappable(name);
         if (go == null)
         {
             Console.WriteLine("nothing named " + name + " on screen");

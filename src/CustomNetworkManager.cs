@@ -115,7 +115,7 @@ public class CustomNetworkManager : NetworkManager
                 // If no name matches, index equals the list count.
                 foreach (string name in clientNames)
                 {
-                    if (name.Contains(conn.connectionId.ToString()))
+                    if (name.EndsWith(seperator + conn.connectionId))
                     {
                         if (!gameStarted)
                         {
