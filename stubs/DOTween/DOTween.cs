@@ -223,9 +223,6 @@ namespace DG.Tweening
 
         internal static void Register(Tween t) => active.Add(t);
 
-        /// <summary>How many tweens run now, for the host's checks.</summary>
-        public static int TotalPlayingTweens() => active.Count;
-
         static void Update(float dt)
         {
             foreach (var t in active.ToList())

@@ -222,14 +222,12 @@ namespace UnityEngine.Networking
     public class NetworkDiscovery : MonoBehaviour
     {
         public string broadcastData { get; set; } = "HELLO";
-        public bool isServer { get; private set; }
         public bool isClient { get; private set; }
 
         public bool Initialize() => true;
 
         public bool StartAsServer()
         {
-            isServer = true;
             Debug.Log("[lan] broadcasting " + broadcastData);
             return true;
         }
@@ -243,7 +241,6 @@ namespace UnityEngine.Networking
 
         public void StopBroadcast()
         {
-            isServer = false;
             isClient = false;
         }
 

@@ -95,7 +95,7 @@ namespace UnityEngine.UI.ProceduralImage
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft = 257, Center = 514 }
+    public enum TextAlignmentOptions { Center = 514 }
 
     public class TMP_Text : UnityEngine.UI.Graphic
     {
