@@ -119,27 +119,16 @@ namespace GoogleARCore
     public class AsyncTask<T>
     {
         readonly List<Action<T>> actions = new List<Action<T>>();
-        readonly float completeAt;
-        readonly Func<T> produce;
         T result;
 
         public bool IsComplete { get; private set; }
 
-        internal AsyncTask(float seconds, Func<T> produce)
+        internal AsyncTask(float seconds, Func<T> produce) => UnityEngine.Engine.After(seconds, () =>
         {
-            completeAt = Time.time + seconds;
-            this.produce = produce;
-            UnityEngine.Engine.tick += Poll;
-        }
-
-        void Poll(float dt)
-        {
-            if (IsComplete || Time.time < completeAt) return;
-            UnityEngine.Engine.tick -= Poll;
             result = produce();
             IsComplete = true;
             foreach (var a in actions.ToList()) a(result);
-        }
+        });
 
         public AsyncTask<T> ThenAction(Action<T> doAfterTaskComplete)
         {

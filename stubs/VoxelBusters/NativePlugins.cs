@@ -120,19 +120,6 @@ namespace VoxelBusters.NativePlugins
         /// <summary>The store answers a purchase or a restore after this many seconds of game time.</summary>
         public const float StoreTime = 1f;
 
-        static void Later(Action answer)
-        {
-            float at = Time.time + StoreTime;
-            Action<float> poll = null;
-            poll = dt =>
-            {
-                if (Time.time < at) return;
-                UnityEngine.Engine.tick -= poll;
-                answer();
-            };
-            UnityEngine.Engine.tick += poll;
-        }
-
         /// <summary>Only for a test's own call: records a purchase in memory, never in a file or setting.</summary>
         public static void RecordPurchaseForTest(string productIdentifier) => purchased.Add(productIdentifier);
 
@@ -151,14 +138,14 @@ namespace VoxelBusters.NativePlugins
             var transaction = paid
                 ? new BillingTransaction(_product.ProductIdentifier, eBillingTransactionState.PURCHASED, eBillingTransactionVerificationState.SUCCESS, null)
                 : new BillingTransaction(_product.ProductIdentifier, eBillingTransactionState.FAILED, eBillingTransactionVerificationState.FAILED, "Payment not completed");
-            Later(() => DidFinishProductPurchaseEvent?.Invoke(transaction));
+            UnityEngine.Engine.After(StoreTime, () => DidFinishProductPurchaseEvent?.Invoke(transaction));
         }
 
         public void RestorePurchases()
         {
             var found = purchased.Select(id => new BillingTransaction(id, eBillingTransactionState.RESTORED, eBillingTransactionVerificationState.SUCCESS, null)).ToArray();
             Debug.Log("[store] restore: " + found.Length + " purchase(s) found");
-            Later(() => DidFinishRestoringPurchasesEvent?.Invoke(found, null));
+            UnityEngine.Engine.After(StoreTime, () => DidFinishRestoringPurchasesEvent?.Invoke(found, null));
         }
     }
 
