@@ -174,6 +174,11 @@ public static class Player
             return;
         }
         var peer = peers[n - 1];
+        if (peer.conn == null)
+        {
+            Console.WriteLine("peer " + n + " left");
+            return;
+        }
         switch (w[2])
         {
             case "ack": peer.script.CmdSendAck(n); break;
@@ -184,8 +189,11 @@ public static class Player
                 peer.script.CmdUpdateScore(n, peer.score + 1, -1);
                 break;
             case "leave":
-                peers.RemoveAt(n - 1);
+                // as the game's own list: the slot is freed before the start, kept while the game runs
+                int names = CustomNetworkManager.instance.clientNames.Count;
                 CustomNetworkManager.instance.DisconnectPeer(peer.conn);
+                if (CustomNetworkManager.instance.clientNames.Count < names) peers.RemoveAt(n - 1);
+                else peers[n - 1] = (null, peer.script, peer.score);
                 break;
             default: Console.WriteLine("unknown peer message " + w[2]); return;
         }

@@ -37,8 +37,8 @@ namespace GoogleARCore
 
     public class DetectedPlane : Trackable
     {
-        /// <summary>The floor lies this far below where the phone started, and reaches this far in x and z.</summary>
-        public const float FloorY = -1.4f, Extent = 10f;
+        /// <summary>The floor lies this far below where the phone started, with no edge.</summary>
+        public const float FloorY = -1.4f;
     }
 
     public struct TrackableHit
@@ -109,7 +109,6 @@ namespace GoogleARCore
             if (dir.y > -1e-4f) return false;
             float distance = (DetectedPlane.FloorY - origin.y) / dir.y;
             Vector3 point = origin + dir * distance;
-            if (Math.Abs(point.x) > DetectedPlane.Extent || Math.Abs(point.z) > DetectedPlane.Extent) return false;
             hitResult = new TrackableHit { Pose = new Pose(point, Quaternion.identity) };
             return true;
         }

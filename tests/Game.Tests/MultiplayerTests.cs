@@ -73,8 +73,9 @@ public class MultiplayerTests : PlayTest
         Run("peer 2 leave");
         Assert.Contains(2, CustomNetworkManager.instance.disconnectClients);
         Assert.False(Game.disconnectAlert.activeSelf);
+        Assert.Contains("peer 2 left", Run("peer 2 score", "peer 3 score"));
         for (int i = 0; i < 10; i++) Hit();
-        Assert.Matches(@"PLAY AGAIN \| 10 \| Guest\d{4} \| 3 \| Alice \| 3 \| Dan \| 0 \| Cara \| YOU WON", Run("wait 1", "show"));
+        Assert.Matches(@"PLAY AGAIN \| 10 \| Guest\d{4} \| 4 \| Dan \| 3 \| Alice \| 0 \| Cara \| YOU WON", Run("wait 1", "show"));
     }
 
     [Fact]

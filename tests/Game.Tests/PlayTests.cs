@@ -134,6 +134,7 @@ public class PlayTests : PlayTest
     {
         Run("tap ContinueButton", "wait 3", "tap StartButton", "wait 1", "tap PlayButton", "wait 1", "tap OkButton", "wait 2", "tap OkButton");
         Run("tap RedoDetectionButton");
+        Camera.main.transform.position = new Vector3(30, 0, 30); // games later, the player has run far from the start
         Assert.Contains("[InstructionUI] DETECTING GROUND | Point at the ground to find the surface", Screen());
         Assert.Contains("Drag to move the area", Run("wait 3", "show"));
         Run("tap OkButton", "drag 700 1000", "tap PlaceButton", "wait 3");
