@@ -459,13 +459,12 @@ public partial class ARGameManager : MonoBehaviour
 
     /// <summary>
     /// Parses a Vector3 string such as "(1.0, 2.0, 3.0)" by dropping the first and last characters
-    /// and splitting on commas. float.Parse uses the current culture, so a comma decimal separator
-    /// would break the split.
+    /// and splitting on commas; the numbers are read with a dot whatever the phone's culture.
     /// </summary>
     public Vector3 GetVector3(string str)
     {
         string[] tempVector = str.Substring(1, str.Length - 2).Split(',');
-        Vector3 result = new Vector3(float.Parse(tempVector[0]), float.Parse(tempVector[1]), float.Parse(tempVector[2]));
+        Vector3 result = new Vector3(float.Parse(tempVector[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(tempVector[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(tempVector[2], System.Globalization.CultureInfo.InvariantCulture));
         return result;
     }
 
@@ -892,9 +891,8 @@ public partial class ARGameManager : MonoBehaviour
         {
             tint.SetActive(true);
             Color temp = tint.GetComponent<Image>().color;
-            // The temp read just above is replaced. Clients flash with colour 1 and the host with
-            // colour 0, whatever index is passed.
-            temp = isMultiPlayerMode && !isServer ? playerColors[1] : playerColors[0];
+            // The temp read just above is replaced by this player's own colour.
+            temp = playerColors[index];
             temp.a = 0f;
             tint.GetComponent<Image>().color = temp;
             tint.transform.GetComponent<Image>().DOFade(0.5f, 0.25f);
@@ -2004,6 +2002,7 @@ public partial class ARGameManager : MonoBehaviour
                 child.tag = newArray[index].ToString();
                 child.name = newArray[index].ToString();
                 Transform mask = child.Find("Mask");
+                mask.localScale = Vector3.one;
                 mask.GetComponent<SpriteRenderer>().sprite = sprites[num];
                 mask.GetComponent<SpriteMask>().sprite = sprites[num];
                 // Sprite 4 is offset by (-0.1, 0.15), apparently to fit its art.

@@ -75,7 +75,8 @@ public class AndroidHandler : MonoBehaviour
                 return;
 
             // This first chain handles popups and runs independently of the chain below, so a
-            // single press can close a popup and also a screen under it.
+            // single press can close a popup and also a screen under it, but never quits.
+            bool popupClosed = disconnectedBackButton || achievementUnlockedBackButton || levelUpgradedBackButton;
             if (disconnectedBackButton)
             {
                 Debug.Log("Disconnected Back Button ");
@@ -145,7 +146,7 @@ public class AndroidHandler : MonoBehaviour
                 Debug.Log("MultiPlayer Join Back Button");
                 ARGameManager.instance.MultiPlayerBackButton();
             }
-            else
+            else if (!popupClosed)
             {
                 Debug.Log("Quitting Application");
                 Application.Quit();

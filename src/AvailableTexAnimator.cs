@@ -3,10 +3,12 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// Cycles the dots after the "searching" label on a loop that never ends.
+/// Cycles the dots after the "searching" label on a loop until the label is destroyed.
 /// </summary>
 public class AvailableTexAnimator : MonoBehaviour
 {
+    Sequence sequence;
+
     // Start is called before the first frame update
     void Start()
     {
@@ -21,7 +23,7 @@ public class AvailableTexAnimator : MonoBehaviour
     /// </summary>
     void Animate()
     {
-        Sequence sequence = DOTween.Sequence();
+        sequence = DOTween.Sequence();
         sequence.AppendInterval(0.3f);
         sequence.AppendCallback(() =>
         {
@@ -53,14 +55,13 @@ public class AvailableTexAnimator : MonoBehaviour
             GetComponent<TextMeshProUGUI>().text = "SEARCHING FOR GAMES";
         });
 
-        // The sequence is never stored or killed, so it keeps running for as long as DOTween runs
-        // it.
+        // Kept so OnDestroy can kill it.
         sequence.SetLoops(-1);
     }
 
     void Animate1()
     {
-        Sequence sequence = DOTween.Sequence();
+        sequence = DOTween.Sequence();
         sequence.AppendInterval(0.3f);
         sequence.AppendCallback(() =>
         {
@@ -83,6 +84,11 @@ public class AvailableTexAnimator : MonoBehaviour
         });
 
         sequence.SetLoops(-1);
+    }
+
+    void OnDestroy()
+    {
+        sequence.Kill();
     }
 
     // Update is called once per frame

@@ -62,7 +62,7 @@ public class ButtonPointer : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
         }
         else if(isInstruction)
         {
-            if (pointerOver)
+            if (pointerOver && sequence == null)
             {
                 ARSoundManager.instance.PlayButtonTap();
 

@@ -163,9 +163,10 @@ public class CloudSyncHandler : MonoBehaviour
             }
 
             // RESCUE_TIME is a duration where lower is better, so the comparison is reversed: a
-            // cloud time below the local time wins.
+            // cloud time below the local time wins. A cloud time of zero or less is no time, and
+            // any cloud time beats a local -1 (no time yet).
             float restoreTimeHighScore = (float)NPBinding.CloudServices.GetDouble(restoreTimeHighScoreKey);
-            if (restoreTimeHighScore < FitnessHandler.instance.GetRestoreTimeDuration())
+            if (restoreTimeHighScore > 0 && (restoreTimeHighScore < FitnessHandler.instance.GetRestoreTimeDuration() || (int)FitnessHandler.instance.GetRestoreTimeDuration() == -1))
             {
                 FitnessHandler.instance.SetRestoreTimeScore(restoreTimeHighScore);
             }

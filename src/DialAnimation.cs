@@ -4,6 +4,7 @@ using UnityEngine;
 public class DialAnimation : MonoBehaviour
 {
     Sequence sequence;
+    Tweener spin;
 
     public bool animate;
 
@@ -68,8 +69,12 @@ public class DialAnimation : MonoBehaviour
 
     public void OnEnable()
     {
-        // One full turn every 60 s, repeated forever. A new loop is started on each enable and
-        // none is killed.
-        transform.DOLocalRotate(new Vector3(0, 0, 360), 60, RotateMode.FastBeyond360).SetEase(Ease.Linear).SetLoops(-1);
+        // One full turn every 60 s, repeated until the dial is disabled.
+        spin = transform.DOLocalRotate(new Vector3(0, 0, 360), 60, RotateMode.FastBeyond360).SetEase(Ease.Linear).SetLoops(-1);
+    }
+
+    void OnDisable()
+    {
+        spin.Kill();
     }
 }

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine.UI.ProceduralImage;
 using UnityEngine.UI;
 using System;
+using System.Globalization;
 
     public class FitnessHandler : MonoBehaviour
     {
@@ -93,7 +94,7 @@ public static FitnessHandler instance = null;
         totalNumberOfDaysPlayed = PlayerPrefs.HasKey("totalNumberOfDaysPlayed") ? PlayerPrefs.GetInt("totalNumberOfDaysPlayed") : 0;
         trackingStreak = PlayerPrefs.HasKey("trackingStreak") ? PlayerPrefs.GetInt("trackingStreak") : 0;
         bestStreak = PlayerPrefs.HasKey("bestStreak") ? PlayerPrefs.GetInt("bestStreak") : 0;
-        LastLoginDate = PlayerPrefs.HasKey("LastLoginDate") ? PlayerPrefs.GetString("LastLoginDate") : DateTime.Today.ToString();
+        LastLoginDate = PlayerPrefs.HasKey("LastLoginDate") ? PlayerPrefs.GetString("LastLoginDate") : DateTime.Today.ToString(CultureInfo.InvariantCulture);
         evaluatedDays = false;
 
         todayDistanceTravelled  = PlayerPrefs.HasKey("todayDistanceTravelled") ? PlayerPrefs.GetFloat("todayDistanceTravelled") : 0f;
@@ -111,13 +112,14 @@ public static FitnessHandler instance = null;
 
 
         DateTime myDate = DateTime.Today;
-        if (!LastLoginDate.Equals(myDate.ToString()))
+        if (!LastLoginDate.Equals(myDate.ToString(CultureInfo.InvariantCulture)))
         {
             try
             {
                 Debug.Log(LastLoginDate);
 
-                TimeSpan span = myDate - (Convert.ToDateTime(DateTime.Parse(LastLoginDate)));
+                DateTime.TryParse(LastLoginDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime lastLogin);
+                TimeSpan span = myDate - lastLogin;
                 if (span.Days >= 1)
                 {
                     ResetTodayStats();
@@ -192,6 +194,7 @@ public static FitnessHandler instance = null;
                     currentdistanceTravelled += (int)Math.Round(distance);
 
                     pos1 = pos2;
+                    prevTag = currentTag;
 
                 }
 
@@ -212,9 +215,10 @@ public static FitnessHandler instance = null;
         {
 
             DateTime myDate = DateTime.Today;
-            if (!LastLoginDate.Equals(myDate.ToString()))
+            if (!LastLoginDate.Equals(myDate.ToString(CultureInfo.InvariantCulture)))
             {
-                TimeSpan span = myDate - (Convert.ToDateTime(DateTime.Parse(LastLoginDate)));
+                DateTime.TryParse(LastLoginDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime lastLogin);
+                TimeSpan span = myDate - lastLogin;
                 if (span.Days >= 1)
                 {
                     totalNumberOfDaysPlayed++;
@@ -226,7 +230,7 @@ public static FitnessHandler instance = null;
                     {
                         trackingStreak = 1;
                     }
-                    LastLoginDate = myDate.ToString();
+                    LastLoginDate = myDate.ToString(CultureInfo.InvariantCulture);
                 }
             }
             if (trackingStreak == 0 && totalNumberOfDaysPlayed == 0)

@@ -53,6 +53,7 @@ public class HighlightAnimation : MonoBehaviour
             sequence.Kill();
             sequence = null;
         }
+        sequence1?.Kill();
 
         sequence = DOTween.Sequence();
 
@@ -83,6 +84,7 @@ public class HighlightAnimation : MonoBehaviour
             sequence.Kill();
             sequence = null;
         }
+        sequence1?.Kill();
 
         foreach (Transform item in ground)
         {

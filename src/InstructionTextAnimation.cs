@@ -44,7 +44,7 @@ public class InstructionTextAnimation : MonoBehaviour {
 		mainSeq.Append(transform.DOScale(endSize, speed).SetEase(Ease.InOutSine));
         mainSeq.Append(transform.DOScale(1.0f, speed).SetEase(Ease.InOutSine));
         if (!continuous)
-            mainSeq.AppendInterval(UnityEngine.Random.Range(1, 2));
+            mainSeq.AppendInterval(UnityEngine.Random.Range(1f, 2f));
         mainSeq.SetLoops(-1);
     }
 

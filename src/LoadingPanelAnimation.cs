@@ -39,8 +39,8 @@ public class LoadingPanelAnimation : MonoBehaviour {
         sequence.OnComplete(delegate ()
         {
             // Each finished hop starts the next, giving an endless loop until disabled.
-            StartCoroutine(RandomLoadAnimation());
             sequence = null;
+            StartCoroutine(RandomLoadAnimation());
         });
         
 

@@ -143,6 +143,9 @@ namespace UnityEngine
 
         public static int Range(int minInclusive, int maxExclusive) =>
             maxExclusive <= minInclusive ? minInclusive : random.Next(minInclusive, maxExclusive);
+
+        public static float Range(float minInclusive, float maxInclusive) =>
+            minInclusive + (float)random.NextDouble() * (maxInclusive - minInclusive);
     }
 
     public class Camera : Behaviour

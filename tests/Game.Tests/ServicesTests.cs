@@ -17,6 +17,7 @@ public class ServicesTests : PlayTest
         Assert.Contains("[BuyPremiumPanel] GO PREMIUM: NO ADS, YOUR RUN'S DETAILS | 1.99 USD", Screen());
         string buy = Run("tap PurchaseButton", "wait 1");
         Assert.Contains("[alert] Purchase Failed: Try again later! [Okay]", buy);
+        Assert.DoesNotContain("couldn't be started", Run("wait 2"));
         Assert.Contains("[alert] Failed!: Purchase was not found [Okay]", Run("tap RestoreButton", "wait 1"));
         Assert.Equal("False", PlayerPrefs.GetString("BoughtPremium"));
         Assert.Contains("REMOVE ADS", Run("tap ClosePremiumButton", "wait 1", "show"));
@@ -56,6 +57,7 @@ public class ServicesTests : PlayTest
         Start();
         Assert.Equal(33, FitnessHandler.instance.GetDefuseRunHighScore());
         Assert.Equal(40, FitnessHandler.instance.GetSpeedRunHighScore());
+        Assert.Equal(20f, FitnessHandler.instance.GetRestoreTimeDuration());
         Assert.Contains("| CLOUD SYNC OFF |", Run("tap ContinueButton", "wait 3", "tap SettingsButton", "wait 1", "tap CloudSyncButton", "show"));
         File.WriteAllLines(Path.Combine(dataFolder, "cloud_store.txt"), new[] { "DEFUSE_RUN\t50" });
         Start();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using GoogleARCore;
 using UnityEngine;
 using Xunit;
@@ -35,23 +36,32 @@ public class StatsTests : PlayTest
     public void RunningPastAHundredMetresLevelsUpAndAnotherDayExtendsTheStreak()
     {
         PlayerPrefs.SetFloat("TotalDistanceTravelled", 95);
-        PlayerPrefs.SetString("LastLoginDate", DateTime.Today.AddDays(-1).ToString());
+        PlayerPrefs.SetString("LastLoginDate", DateTime.Today.AddDays(-1).ToString(CultureInfo.InvariantCulture));
         PlayerPrefs.SetInt("totalNumberOfDaysPlayed", 3);
         PlayerPrefs.SetInt("trackingStreak", 3);
         PlayerPrefs.SetInt("bestStreak", 3);
         PlayerPrefs.SetFloat("todayDistanceTravelled", 40);
         Unlock();
-        Start();
-        Assert.Equal(0, FitnessHandler.instance.GetTodayDistanceTravelled());
-        StartGame(0);
-        Run("walk 12");
-        string over = Run("wait 61", "show");
-        Assert.Equal(6f, FitnessHandler.instance.GetTodayDistanceTravelled());
-        Assert.Contains("[LevelPopup] SHARE | 100 | METERS | BABY'S OUT | LEVEL UP", over);
-        Assert.Contains("[analytics] design AchievementUnlocked:Levels:BABY'S OUT", over);
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+        try
+        {
+            Start();
+            Assert.Equal(0, FitnessHandler.instance.GetTodayDistanceTravelled());
+            StartGame(0);
+            Run("walk 12", "walk 6");
+            string over = Run("wait 61", "show");
+            Assert.Equal(12f, FitnessHandler.instance.GetTodayDistanceTravelled());
+            Assert.Contains("[LevelPopup] SHARE | 100 | METERS | BABY'S OUT | LEVEL UP", over);
+            Assert.Contains("[analytics] design AchievementUnlocked:Levels:BABY'S OUT", over);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
 
         Start();
-        Assert.Equal(101f, FitnessHandler.instance.GetDistanceTravelled());
+        Assert.Equal(107f, FitnessHandler.instance.GetDistanceTravelled());
         Assert.Equal(4, FitnessHandler.instance.GetTotalNumberOfDaysPlayed());
         Assert.Equal(4, FitnessHandler.instance.GetBestStreak());
     }
