@@ -552,8 +552,8 @@ public partial class ARGameManager : MonoBehaviour
                         if (!playerReady[CustomNetworkManager.instance.pipeline.index])
                         {
                             EnableTap(true);
-                            Transform tag2 = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
-                            CustomNetworkManager.instance.pipeline.CmdHighlightTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
+                            Transform tile = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
+                            CustomNetworkManager.instance.pipeline.CmdHighlightTag(tile.localPosition, CustomNetworkManager.instance.pipeline.index);
                             showedTapButton = true;
                         }
                     }
@@ -562,8 +562,8 @@ public partial class ARGameManager : MonoBehaviour
                         if (!savingMap)
                         {
                             EnableTap(true);
-                            Transform tag2 = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
-                            HighLightTag(tag2.localPosition, true, 0);
+                            Transform tile = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
+                            HighLightTag(tile.localPosition, true, 0);
                             showedTapButton = true;
                         }
                     }
@@ -623,8 +623,8 @@ public partial class ARGameManager : MonoBehaviour
                     SetLoadingText(string.Empty, "Go to the highlighted point");
                     ActivateArrow(true);
                 }
-                Transform tagTemp2 = gameArena.transform.GetChild(0).Find("Activators").Find(TagName);
-                CustomNetworkManager.instance.pipeline.CmdDisableTag(tagTemp2.localPosition, CustomNetworkManager.instance.pipeline.index);
+                Transform tile = gameArena.transform.GetChild(0).Find("Activators").Find(TagName);
+                CustomNetworkManager.instance.pipeline.CmdDisableTag(tile.localPosition, CustomNetworkManager.instance.pipeline.index);
             }
             else
             {
@@ -642,8 +642,8 @@ public partial class ARGameManager : MonoBehaviour
             {
                 if (CustomNetworkManager.instance.pipeline != null)
                 {
-                    Transform tagTemp1 = gameArena.transform.GetChild(0).Find("Activators").Find(TagName);
-                    CustomNetworkManager.instance.pipeline.CmdDisableTag(tagTemp1.localPosition, CustomNetworkManager.instance.pipeline.index);
+                    Transform tile = gameArena.transform.GetChild(0).Find("Activators").Find(TagName);
+                    CustomNetworkManager.instance.pipeline.CmdDisableTag(tile.localPosition, CustomNetworkManager.instance.pipeline.index);
                 }
                 else
                 {
@@ -652,8 +652,8 @@ public partial class ARGameManager : MonoBehaviour
             }
             else
             {
-                Transform tagTemp = gameArena.transform.GetChild(0).Find("Activators").Find(TagName);
-                tagTemp.GetComponent<TileAnimation>().DisableHighLight();
+                Transform tile = gameArena.transform.GetChild(0).Find("Activators").Find(TagName);
+                tile.GetComponent<TileAnimation>().DisableHighLight();
             }
         }
         // While the countdown runs (gameStarting) or the tutorial is ending (isTutorialDone), the
@@ -693,21 +693,21 @@ public partial class ARGameManager : MonoBehaviour
             {
                 // The button is tinted in the local player's colour, which is index 0 in single
                 // player.
-                Color tempColor1 = playerColors[0];
+                Color imageColor = playerColors[0];
                 if (isMultiPlayerMode)
                 {
-                    tempColor1 = playerColors[CustomNetworkManager.instance.pipeline.index];
+                    imageColor = playerColors[CustomNetworkManager.instance.pipeline.index];
                 }
-                tempColor1.a = 0f;
-                im.color = tempColor1;
+                imageColor.a = 0f;
+                im.color = imageColor;
                 tapSequence.Join(im.DOFade(targetAlphas[counter], 0.1f));
                 counter++;
             }
             foreach (Text txt in tapButton.GetComponentsInChildren<Text>())
             {
-                Color tempColor1 = txt.color;
-                tempColor1.a = 0f;
-                txt.color = tempColor1;
+                Color textColor = txt.color;
+                textColor.a = 0f;
+                txt.color = textColor;
                 tapSequence.Join(txt.DOFade(1, 0.1f));
             }
             tapSequence.OnComplete(() => { tapSequence = null; });
@@ -801,10 +801,10 @@ public partial class ARGameManager : MonoBehaviour
             // picked up first.
             if (colliderTag.Equals(nextDigit) && HasPacket())
             {
-                Transform tag2 = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
+                Transform tile = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
                 // Saves the slot of the hit tile so that TurnDial avoids putting the next digit
                 // back on it.
-                prevDigitIndex = tag2.GetSiblingIndex();
+                prevDigitIndex = tile.GetSiblingIndex();
                 if (isMultiPlayerMode)
                 {
                     if (twoPlayerScore[CustomNetworkManager.instance.pipeline.index] > 1)
@@ -822,17 +822,17 @@ public partial class ARGameManager : MonoBehaviour
                         CustomNetworkManager.instance.pipeline.IncrementScore(twoPlayerScore[CustomNetworkManager.instance.pipeline.index] + 1, -1);
                     }
                     twoPlayerScore[CustomNetworkManager.instance.pipeline.index]++;
-                    CustomNetworkManager.instance.pipeline.CmdHighlightTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
+                    CustomNetworkManager.instance.pipeline.CmdHighlightTag(tile.localPosition, CustomNetworkManager.instance.pipeline.index);
                 }
                 else
                 {
                     SetScore();
-                    HighLightTag(tag2.localPosition, true);
+                    HighLightTag(tile.localPosition, true);
                 }
                 if (ARGameMode == GameMode.RESTORE_TIME)
                 {
-                    tag2.Find("Mask").gameObject.SetActive(true);
-                    tag2.Find("Mask").DOScale(Vector3.one, 0.5f);
+                    tile.Find("Mask").gameObject.SetActive(true);
+                    tile.Find("Mask").DOScale(Vector3.one, 0.5f);
                     if (!isMultiPlayerMode)
                     {
                         // RESTORE_TIME ends after all list entries are used; currentTimeIndex is
@@ -854,14 +854,14 @@ public partial class ARGameManager : MonoBehaviour
             {
                 if (isPlaying)
                 {
-                    Transform tag2 = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
+                    Transform tile = gameArena.transform.GetChild(0).Find("Activators").Find(colliderTag);
                     if (isMultiPlayerMode)
                     {
-                        CustomNetworkManager.instance.pipeline.CmdEnableTag(tag2.localPosition, CustomNetworkManager.instance.pipeline.index);
+                        CustomNetworkManager.instance.pipeline.CmdEnableTag(tile.localPosition, CustomNetworkManager.instance.pipeline.index);
                     }
                     else
                     {
-                        HighLightTag(tag2.localPosition, false);
+                        HighLightTag(tile.localPosition, false);
                     }
 
                 }
@@ -1192,13 +1192,13 @@ public partial class ARGameManager : MonoBehaviour
     /// </summary>
     private void ActivateArrow(bool value, string clockStartTag = "6", int index = 0)
     {
-        Transform tag1 = gameArena.transform.GetChild(0).Find("Activators").Find(clockStartTag);
+        Transform tile = gameArena.transform.GetChild(0).Find("Activators").Find(clockStartTag);
         if (value)
         {
-            tag1.transform.Find("Indicator").GetComponent<SpriteRenderer>().color = playerColors[index];
+            tile.transform.Find("Indicator").GetComponent<SpriteRenderer>().color = playerColors[index];
             ResetColliders();
-            tag1.GetComponent<TileAnimation>().SetValues();
-            tag1.GetComponent<TileAnimation>().EnableArrowTileAnimation();
+            tile.GetComponent<TileAnimation>().SetValues();
+            tile.GetComponent<TileAnimation>().EnableArrowTileAnimation();
         }
         Transform Arrows = gameArena.transform.GetChild(0).Find("Arrows");
         Arrows.Find("12").gameObject.SetActive(!value);
@@ -1211,7 +1211,7 @@ public partial class ARGameManager : MonoBehaviour
     internal void CheckReady()
     {
         // Disconnected players count as ready, so one dropped peer cannot block the start.
-        bool temp = true;
+        bool allReady = true;
         if (CustomNetworkManager.instance.disconnectClients.Count > 0)
         {
             foreach (var item in CustomNetworkManager.instance.disconnectClients)
@@ -1221,13 +1221,13 @@ public partial class ARGameManager : MonoBehaviour
         }
         for (int i = 0; i < CustomNetworkManager.instance.connectionLimit; i++)
         {
-            if (playerReady[i] == false)
+            if (!playerReady[i])
             {
-                temp = false;
+                allReady = false;
                 break;
             }
         }
-        if (temp)
+        if (allReady)
         {
             int connectionCount = CustomNetworkManager.instance.connectionLimit;
             // List length is 10 per player minus the shared starts. Example: 2 players gives 19, 4
@@ -1772,26 +1772,26 @@ public partial class ARGameManager : MonoBehaviour
         {
             GameObject temp = Instantiate(MultiplayerJoinPrefab, Parent);
             temp.transform.GetChild(0).GetComponent<Image>().color = playerColors[i];
-            Transform temp1 = temp.transform.Find("Parent");
+            Transform nameParent = temp.transform.Find("Parent");
             // Only the part before the separator is shown as the device name.
             string unifiedName = list[i].Split(new string[] { CustomNetworkManager.instance.seperator }, StringSplitOptions.None)[0];
-            temp1.GetChild(0).GetComponent<Text>().text = unifiedName;
-            RectTransform temp2 = temp1.GetChild(0).GetComponent<RectTransform>();
+            nameParent.GetChild(0).GetComponent<Text>().text = unifiedName;
+            RectTransform nameRect = nameParent.GetChild(0).GetComponent<RectTransform>();
             // Width is 24 units per character of the full, unsplit entry.
-            temp2.sizeDelta = new Vector2(24 * (list[i].Length), temp2.sizeDelta.y);
+            nameRect.sizeDelta = new Vector2(24 * list[i].Length, nameRect.sizeDelta.y);
 
             if (i == CustomNetworkManager.instance.pipeline.index)
             {
                 temp.transform.GetChild(1).gameObject.SetActive(true);
                 temp.transform.GetChild(1).GetComponent<Image>().color = playerColors[i];
-                temp1.GetChild(0).GetComponent<Text>().color = Color.black;
+                nameParent.GetChild(0).GetComponent<Text>().color = Color.black;
             }
             if(i == 0)
             {
-                temp1.GetChild(1).gameObject.SetActive(true);
+                nameParent.GetChild(1).gameObject.SetActive(true);
                 if (i != CustomNetworkManager.instance.pipeline.index)
                 {
-                    temp1.GetChild(1).GetComponent<Text>().color = playerColors[i];
+                    nameParent.GetChild(1).GetComponent<Text>().color = playerColors[i];
                 }
             }
         }
@@ -1998,15 +1998,15 @@ public partial class ARGameManager : MonoBehaviour
             foreach (Transform child in activators)
             {
                 // The sprite for 12 is at index 0, so sprites needs entries for 0–11.
-                int num = newArray[index] == 12 ? 0 : newArray[index];
+                int spriteIndex = newArray[index] == 12 ? 0 : newArray[index];
                 child.tag = newArray[index].ToString();
                 child.name = newArray[index].ToString();
                 Transform mask = child.Find("Mask");
                 mask.localScale = Vector3.one;
-                mask.GetComponent<SpriteRenderer>().sprite = sprites[num];
-                mask.GetComponent<SpriteMask>().sprite = sprites[num];
+                mask.GetComponent<SpriteRenderer>().sprite = sprites[spriteIndex];
+                mask.GetComponent<SpriteMask>().sprite = sprites[spriteIndex];
                 // Sprite 4 is offset by (-0.1, 0.15), apparently to fit its art.
-                if (num == 4)
+                if (spriteIndex == 4)
                 {
                     mask.localPosition = new Vector3(-0.1f, 0.15f, 0f);
                 }
@@ -2043,26 +2043,26 @@ public partial class ARGameManager : MonoBehaviour
                 // rotateRight can never be true because random is never 0, so the rotation is
                 // always to the left.
                 int random = UnityEngine.Random.Range(1, 12);
-                bool rotateRight = random == 0 ? true : false;
+                bool rotateRight = random == 0;
                 newArray = Rotate(order, random, rotateRight);
                 // Rerolls until the tile just hit does not carry the new digit, so the player must
                 // move. With shifts of 1–11 of a permutation this always ends.
                 while (newArray[prevDigitIndex] == int.Parse(nextDigit))
                 {
                     random = UnityEngine.Random.Range(1, 12);
-                    rotateRight = random == 0 ? true : false;
+                    rotateRight = random == 0;
                     newArray = Rotate(order, random, rotateRight);
                 }
                 int index = 0;
                 foreach (Transform child in activators)
                 {
-                    int num = newArray[index] == 12 ? 0 : newArray[index];
+                    int spriteIndex = newArray[index] == 12 ? 0 : newArray[index];
                     child.tag = newArray[index].ToString();
                     child.name = newArray[index].ToString();
                     Transform mask = child.Find("Mask");
-                    mask.GetComponent<SpriteRenderer>().sprite = sprites[num];
-                    mask.GetComponent<SpriteMask>().sprite = sprites[num];
-                    if (num == 4)
+                    mask.GetComponent<SpriteRenderer>().sprite = sprites[spriteIndex];
+                    mask.GetComponent<SpriteMask>().sprite = sprites[spriteIndex];
+                    if (spriteIndex == 4)
                     {
                         mask.localPosition = new Vector3(-0.1f, 0.15f, 0f);
                     }
@@ -2391,8 +2391,8 @@ public partial class ARGameManager : MonoBehaviour
             temp.transform.GetChild(0).GetComponent<Image>().color = playerColors[location];
             temp.transform.GetChild(1).GetComponent<Image>().color = playerColors[location];
             temp.transform.Find("Score").GetComponent<Text>().text = twoPlayerScore[location].ToString();
-            string temp1 = players[location].Split(new string[] { CustomNetworkManager.instance.seperator }, StringSplitOptions.None)[0];
-            temp.transform.Find("DeviceName").GetComponent<Text>().text = temp1;
+            string deviceName = players[location].Split(new string[] { CustomNetworkManager.instance.seperator }, StringSplitOptions.None)[0];
+            temp.transform.Find("DeviceName").GetComponent<Text>().text = deviceName;
             gameOverPanel.transform.Find("MultiPlayer").Find("Result").GetComponent<TextMeshProUGUI>().color = playerColors[CustomNetworkManager.instance.pipeline.index];
             if (i == 0)
             {
@@ -2605,10 +2605,10 @@ public partial class ARGameManager : MonoBehaviour
         {
             while (newList.Count < 10)
             {
-                int temp = UnityEngine.Random.Range(1, 13);
-                if (!newList.Contains(temp) && temp != 6 && temp != 12)
+                int digit = UnityEngine.Random.Range(1, 13);
+                if (!newList.Contains(digit) && digit != 6 && digit != 12)
                 {
-                    newList.Add(temp);
+                    newList.Add(digit);
                 }
             }
         }
@@ -2616,17 +2616,17 @@ public partial class ARGameManager : MonoBehaviour
         {
             while (newList.Count < limit)
             {
-                int temp = UnityEngine.Random.Range(1, 13);
+                int digit = UnityEngine.Random.Range(1, 13);
                 if (newList.Count == 0)
                 {
-                    if (temp != 6)
+                    if (digit != 6)
                     {
-                        newList.Add(temp);
+                        newList.Add(digit);
                     }
                 }
-                else if (newList[newList.Count - 1] != temp)
+                else if (newList[newList.Count - 1] != digit)
                 {
-                    newList.Add(temp);
+                    newList.Add(digit);
                 }
             }
         }

@@ -439,10 +439,10 @@ public static FitnessHandler instance = null;
                         if ((int)restoreTimeMinDuration == -1)
                         {
                             restoreTimeMinDuration = duration;
-                            TimeSpan timeSpan1 = TimeSpan.FromSeconds(restoreTimeMinDuration);
-                            long milliseconds1 = (long)timeSpan1.TotalMilliseconds / 10;
-                            Debug.Log("" + timeSpan1.TotalSeconds + "/" + timeSpan1.TotalMilliseconds + "/" + milliseconds1);
-                            IntegrationHandler.instance.SendLeaderBoardStat(4, milliseconds1);
+                            TimeSpan timeSpan = TimeSpan.FromSeconds(restoreTimeMinDuration);
+                            long milliseconds = (long)timeSpan.TotalMilliseconds / 10;
+                            Debug.Log("" + timeSpan.TotalSeconds + "/" + timeSpan.TotalMilliseconds + "/" + milliseconds);
+                            IntegrationHandler.instance.SendLeaderBoardStat(4, milliseconds);
                             returnValue = duration;
                         }
                         else

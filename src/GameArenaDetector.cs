@@ -63,7 +63,7 @@ public class GameArenaDetector : MonoBehaviour
 
     int loadTextindex;
 
-    float time,time1;
+    float mappingStartTime, loadTextStartTime;
     float prevTime;
 
     bool detectedPlane;
@@ -206,7 +206,7 @@ public class GameArenaDetector : MonoBehaviour
             }
 
             // Casts from the screen centre, so the blueprint follows wherever the camera points.
-            Vector2 InputPosition = new Vector2((float)(Screen.width / 2), (float)(Screen.height / 2));
+            Vector2 InputPosition = new Vector2(Screen.width / 2, Screen.height / 2);
             if (Frame.Raycast(InputPosition.x,
                   InputPosition.y, TrackableHitFlags.PlaneWithinPolygon, out hit))
             {
@@ -385,7 +385,7 @@ public class GameArenaDetector : MonoBehaviour
         ARGameManager.instance.wasMapping = true;
         GACustomEvents.instance.ReportMultiPlayerGameMapping((int)ARGameManager.instance.ARGameMode);
         DisableMesh();
-        time = Time.time;
+        mappingStartTime = Time.time;
         loadTextindex = 0;
         prevTime = 0;
         ShowLoadingText();
@@ -394,7 +394,7 @@ public class GameArenaDetector : MonoBehaviour
         // task.IsComplete to stop itself.
         task.ThenAction(result =>
         {
-            Debug.Log(Time.time - time);
+            Debug.Log(Time.time - mappingStartTime);
             if (sequence != null)
                 sequence.Kill();
             if (result.Response != CloudServiceResponse.Success)
@@ -423,7 +423,7 @@ public class GameArenaDetector : MonoBehaviour
     public void ShowLoadingText()
     {
         sequence = DOTween.Sequence();
-        time1 = Time.time;
+        loadTextStartTime = Time.time;
         // Cycles through the loading texts every 2.5 seconds, wrapping with the modulo; an empty
         // array makes the modulo throw.
         ARGameManager.instance.SetLoadingText("UPLOADING GAME INFO", randomLoadTexts[loadTextindex % randomLoadTexts.Length],-1);
@@ -435,7 +435,7 @@ public class GameArenaDetector : MonoBehaviour
             if (!this.task.IsComplete)
             {
                 loadTextindex++;
-                prevTime += (Time.time - time1);
+                prevTime += (Time.time - loadTextStartTime);
                 Debug.Log(prevTime+"/"+task.IsComplete);
                 ShowLoadingText();
             }

@@ -25,15 +25,15 @@ public class PlaneAnimator : MonoBehaviour
 
         sequence.Append(activators.GetChild(6).GetComponent<SpriteRenderer>().DOFade(fadeValue, speed).SetEase(Ease.Linear));
 
-        int num = 2;
+        int offset = 2;
 
         // Pairs children 7–11 with 5, 4, 3, 2, 1, so fades spread outward from child 6 in both
         // directions. Activators needs at least 12 children.
         for (int i = 7; i < 12; i++)
         {
             sequence.Join(activators.GetChild(i).GetComponent<SpriteRenderer>().DOFade(fadeValue, speed).SetDelay(speed / 2).SetEase(Ease.Linear));
-            sequence.Join(activators.GetChild(i - num).GetComponent<SpriteRenderer>().DOFade(fadeValue, speed).SetEase(Ease.Linear));
-            num += 2;
+            sequence.Join(activators.GetChild(i - offset).GetComponent<SpriteRenderer>().DOFade(fadeValue, speed).SetEase(Ease.Linear));
+            offset += 2;
         }
 
         sequence.Join(activators.GetChild(0).GetComponent<SpriteRenderer>().DOFade(fadeValue, 0.1f).SetDelay(speed/2).SetEase(Ease.Linear));

@@ -30,7 +30,7 @@ public class PlayerCollider : MonoBehaviour
         {
             // Only numeric tags are forwarded. Parse throws for any other tag and the catch
             // swallows it.
-            Int32 num = Int32.Parse(other.tag);
+            Int32.Parse(other.tag);
             ARGameManager.instance.TriggerExit(other.tag);
         }
         catch (Exception)

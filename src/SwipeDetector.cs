@@ -120,7 +120,6 @@ public class SwipeDetector : MonoBehaviour
     /// </summary>
     public bool IsWithinRect()
     {
-        bool result = false;
         Vector2 localStart,localEnd;
         RectTransformUtility.ScreenPointToLocalPointInRectangle(transform.parent.GetComponent<RectTransform>(), startPos,
                                                         null, out localStart);
@@ -129,11 +128,9 @@ public class SwipeDetector : MonoBehaviour
 
         var r = transform.GetComponent<RectTransform>();
         var f = r.rect;
-        bool isV1In = localEnd.x >= f.xMin && localStart.x <= f.xMax &&
+        bool result = localEnd.x >= f.xMin && localStart.x <= f.xMax &&
                         localEnd.y >= f.yMin + r.anchoredPosition.y && localEnd.y <= f.yMax + r.anchoredPosition.y &&
                         localStart.y >= f.yMin + r.anchoredPosition.y && localStart.y <= f.yMax + r.anchoredPosition.y;
-
-        result = isV1In;
 
         // With this flag on, the position test is discarded and only the two panels decide.
         if (checkForActivePanels)
