@@ -174,21 +174,21 @@ public class HomeScreenHandler : MonoBehaviour
 
         sequence.Join(swipeIndicator.DOScale(1, 0.1f).SetEase(Ease.Linear));
 
-        Sequence sequenceTitle1 = DOTween.Sequence();
-        Sequence sequenceTitle2 = DOTween.Sequence();
+        Sequence sequenceTitle = DOTween.Sequence();
+        Sequence sequenceSubText = DOTween.Sequence();
 
-        sequenceTitle1.Append(gameModeTitle1.GetComponent<RectTransform>().DOAnchorPosX(-100, 0.2f).SetEase(Ease.Linear));
-        sequenceTitle1.Append(gameModeTitle1.GetComponent<RectTransform>().DOAnchorPosX(0, 0.1f).SetEase(Ease.Linear));
+        sequenceTitle.Append(gameModeTitle1.GetComponent<RectTransform>().DOAnchorPosX(-100, 0.2f).SetEase(Ease.Linear));
+        sequenceTitle.Append(gameModeTitle1.GetComponent<RectTransform>().DOAnchorPosX(0, 0.1f).SetEase(Ease.Linear));
 
-        sequenceTitle2.Append(gameModeSubText1.GetComponent<RectTransform>().DOAnchorPosX(-100, 0.2f).SetEase(Ease.Linear));
-        sequenceTitle2.Append(gameModeSubText1.GetComponent<RectTransform>().DOAnchorPosX(0, 0.1f).SetEase(Ease.Linear));
+        sequenceSubText.Append(gameModeSubText1.GetComponent<RectTransform>().DOAnchorPosX(-100, 0.2f).SetEase(Ease.Linear));
+        sequenceSubText.Append(gameModeSubText1.GetComponent<RectTransform>().DOAnchorPosX(0, 0.1f).SetEase(Ease.Linear));
 
         // Premium buyers never see the button; for others it slides up to y 25 alongside the
         // subtitle bounce.
         if (!SettingsHandler.instance.BoughtPremium())
         {
             //MoveRemoveAdsButtonUp
-            sequenceTitle2.Join(
+            sequenceSubText.Join(
                 removeAdsButton.GetComponent<RectTransform>().DOAnchorPosY(25, 0.1f)
                 .SetEase(Ease.Linear)
             );
@@ -198,8 +198,8 @@ public class HomeScreenHandler : MonoBehaviour
             DisableRemoveAdsButton();
         }
 
-        sequence.Join(sequenceTitle1);
-        sequence.Join(sequenceTitle2.SetDelay(0.05f));
+        sequence.Join(sequenceTitle);
+        sequence.Join(sequenceSubText.SetDelay(0.05f));
 
         // Swipes are blocked until the intro ends; hasSwiped is cleared so a swipe made during the
         // intro is not acted on.
@@ -266,47 +266,47 @@ public class HomeScreenHandler : MonoBehaviour
 
         gameModeSubText2.GetComponent<RectTransform>().anchoredPosition = new Vector2(outter, -55);
 
-        Sequence sequenceTitle1 = DOTween.Sequence();
+        Sequence sequenceTitle = DOTween.Sequence();
 
-        sequenceTitle1.Append(gameModeTitle1.GetComponent<RectTransform>().DOAnchorPosX(rightDireciton, 0.1f).SetEase(Ease.Linear));
-        sequenceTitle1.Append(gameModeTitle1.GetComponent<RectTransform>().DOAnchorPosX(-outter, 0.2f).SetEase(Ease.Linear));
+        sequenceTitle.Append(gameModeTitle1.GetComponent<RectTransform>().DOAnchorPosX(rightDireciton, 0.1f).SetEase(Ease.Linear));
+        sequenceTitle.Append(gameModeTitle1.GetComponent<RectTransform>().DOAnchorPosX(-outter, 0.2f).SetEase(Ease.Linear));
 
-        sequenceTitle1.Join(gameModeTitle2.GetComponent<RectTransform>()
+        sequenceTitle.Join(gameModeTitle2.GetComponent<RectTransform>()
             .DOAnchorPosX(-rightDireciton, 0.2f)
             .SetEase(Ease.Linear));
 
-        sequenceTitle1.Append(gameModeTitle2
+        sequenceTitle.Append(gameModeTitle2
             .GetComponent<RectTransform>()
             .DOAnchorPosX(0, 0.1f)
             .SetEase(Ease.Linear));
 
-        Sequence sequenceTitle2 = DOTween.Sequence();
+        Sequence sequenceSubText = DOTween.Sequence();
 
-        sequenceTitle2.AppendInterval(0.05f);
+        sequenceSubText.AppendInterval(0.05f);
 
-        sequenceTitle2.Append(gameModeSubText1.GetComponent<RectTransform>()
+        sequenceSubText.Append(gameModeSubText1.GetComponent<RectTransform>()
             .DOAnchorPosX(rightDireciton, 0.1f)
             .SetEase(Ease.Linear));
 
         // Recolours at 0.15 s, mid-slide, so the colour switch happens while the text is off
         // centre.
-        sequenceTitle2.AppendCallback(ChangeColor);
+        sequenceSubText.AppendCallback(ChangeColor);
 
-        sequenceTitle2.Append(gameModeSubText1.GetComponent<RectTransform>()
+        sequenceSubText.Append(gameModeSubText1.GetComponent<RectTransform>()
             .DOAnchorPosX(-outter, 0.2f)
             .SetEase(Ease.Linear));
 
-        sequenceTitle2.Join(gameModeSubText2.GetComponent<RectTransform>()
+        sequenceSubText.Join(gameModeSubText2.GetComponent<RectTransform>()
             .DOAnchorPosX(-rightDireciton, 0.2f)
             .SetEase(Ease.Linear));
 
-        sequenceTitle2.Append(gameModeSubText2.GetComponent<RectTransform>()
+        sequenceSubText.Append(gameModeSubText2.GetComponent<RectTransform>()
             .DOAnchorPosX(0, 0.1f)
             .SetEase(Ease.Linear));
 
         // Only this sequence swaps the pairs. It is the longer of the two, 0.45 s against 0.4 s,
         // so both slides have finished by then.
-        sequenceTitle2.OnComplete(() =>
+        sequenceSubText.OnComplete(() =>
         {
 
             Transform temp = gameModeTitle1;
